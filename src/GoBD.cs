@@ -7,8 +7,7 @@ using System.Data.OleDb;
 namespace GoBD_Importer {
 	public class GoBD {
 		/// <summary>
-		/// Returns the default only when the node is missing; a present but empty node yields ""
-		/// rather than the default.
+		/// Returns the default when the node is missing or empty.
 		/// </summary>
 		public static string xml_value(XmlNode rootnode, string nodename,string defaultValue="") {
 			XmlNode xnode = rootnode.SelectSingleNode(nodename);
@@ -17,7 +16,7 @@ namespace GoBD_Importer {
 			}
 			string r=xnode.InnerText;
 			if(r==null || r=="") {
-				return "";
+				return defaultValue;
 			} else {
 				return r;
 			}
@@ -46,8 +45,9 @@ namespace GoBD_Importer {
 				// Defaults follow the German convention: ";" between columns, "," as decimal mark,
 				// "." for digit grouping.
 				tbl.Delimiter = xml_value(xctbldef, "VariableLength/ColumnDelimiter", ";");
-				tbl.DecimalSymbol = xml_value(xctbldef, "DecimalSymbol", ",");
+				// The grouping symbol is set first, so that the DecimalSymbol setter clears one equal to it.
 				tbl.DigitGroupingSymbol = xml_value(xctbldef, "DigitGroupingSymbol", ".");
+				tbl.DecimalSymbol = xml_value(xctbldef, "DecimalSymbol", ",");
 				// If Range/From is missing this parses "1"; if it is present but not an integer,
 				// RangeFrom ends up 0, which still skips no rows.
 				int.TryParse(xml_value(xctbldef, "Range/From", "1"), out tbl.RangeFrom);

@@ -19,8 +19,7 @@ namespace GoBD_Importer {
 			set {
 				_DecimalSymbol = value;
 				// A decimal symbol equal to the grouping symbol clears grouping, so stripping
-				// grouping never removes the decimal mark. Setting the grouping symbol afterwards
-				// is not checked.
+				// grouping never removes the decimal mark; GoBD.read sets the grouping symbol first.
 				if (_DigitGroupingSymbol == _DecimalSymbol) {
 					_DigitGroupingSymbol = "";
 				}
@@ -57,7 +56,7 @@ namespace GoBD_Importer {
 			textreader = new StreamReader(fn, Encoding.GetEncoding(1252));
 			parser = new CsvParser(textreader);
 			parser.Configuration.Delimiter = Delimiter;
-			parser.Configuration.QuoteAllFields = true;
+			parser.Configuration.BadDataFound = null;
 
 			// RangeFrom is 1-based: RangeFrom 3 skips two records before the first one returned.
 			for (int i = 1; i < RangeFrom; i++) {
@@ -72,10 +71,10 @@ namespace GoBD_Importer {
 				return false;
 			}
 			row = parser.Read();
-			// For fixed-width tables the parsed fields are discarded and the raw line is cut by
-			// position; fields with no position, or one past the line end, stay null.
+			// For fixed-width tables the parsed fields are discarded and the raw line, without its
+			// line end, is cut by position; fields with no position, or one past the line end, stay null.
 			if (isFixed) {
-				string rr = parser.RawRecord;
+				string rr = row == null ? null : parser.Context.RawRecord.TrimEnd('\r', '\n');
 				if (rr != null) {
 					int l = rr.Length;
 					row = new string[Fields.Count];
