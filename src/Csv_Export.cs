@@ -83,7 +83,10 @@ namespace GoBD_Importer
                 Run(ds, fn);
                 if (worker.CancellationPending)
                 {
-                    File.Delete(fn);
+                    foreach (GobdTable tbl in ds.SelectedTables)
+                    {
+                        File.Delete(Path.Combine(fn, tbl.Name) + fileext);
+                    }
                     e.Cancel = true;
                 }
             };
@@ -179,7 +182,7 @@ namespace GoBD_Importer
             foreach (GobdTable tbl in ds.SelectedTables)
             {
                 ProgressTblCounter ++;    
-                if (worker != null && worker.CancellationPending)  break;       
+                if ((worker != null && worker.CancellationPending) || (worker == null && frm.cancelPressed))  break;       
                 this.ReportProgress( (int)(100f * (ProgressTblCounter + 0.5f) / (ds.SelectedTables.Count + 1)), String.Format("Tabelle {0}", tbl.Name));
 
                 if (!tbl.FileOpen())
@@ -254,6 +257,8 @@ namespace GoBD_Importer
                     }
                     catch (Exception)
                     {
+                        t.FileClose();
+                        throw;
                     }
                 }
 
@@ -278,7 +283,7 @@ namespace GoBD_Importer
        
         string CsvConvertString(string s)
         {
-            if (textqual.Length > 0)
+            if (textqual.Length > 0 && s != null)
                 return textqual + s.Replace(textqual, textqual + textqual) + textqual;
             else
                 return s;

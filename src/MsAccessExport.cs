@@ -253,6 +253,7 @@ namespace GoBD_Importer
 
                     tbl.FileClose();
                 }
+                access.TableClose(daoErt);
                 access.DbClose();
 
                 if (worker == null)

@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using Xunit;
 
@@ -41,6 +42,34 @@ namespace GoBD_Importer.Tests
             Assert.Equal(new[] { 21, 24 }, Enumerable.Range(1, 25).Where(i => lines[i].StartsWith("\"DEMO\"\t")));
             lines = File.ReadAllLines(Path.Combine(dir, "Konten.csv"), Encoding.UTF8);
             Assert.Equal("\"1200\"\t\"Bank Köln           \"\t-12345.67", lines[2]);
+            // A fixed-length line that ends before a text field leaves that field empty.
+            Assert.Equal("\"1900\"\t\t", lines[5]);
+        }
+
+        [Fact]
+        public void CsvExportCancelStopsAllTables()
+        {
+            string index = ReadTests.TempPath("index.xml");
+            string dir = Path.GetDirectoryName(index);
+            File.WriteAllLines(Path.Combine(dir, "zeilen.csv"), Enumerable.Range(1, 5000).Select(i => "Z" + i));
+            string table = "<Table><URL>zeilen.csv</URL><Name>{0}</Name><VariableLength><VariableColumn><Name>Nr</Name><AlphaNumeric/></VariableColumn></VariableLength></Table>";
+            File.WriteAllText(index, "<DataSet><Media>" + String.Format(table, "Eins") + String.Format(table, "Zwei") + "</Media></DataSet>");
+
+            // "Abbrechen" is clicked as soon as the progress window shows; the export looks at it every 100 rows.
+            using (Timer timer = new Timer { Interval = 1 })
+            {
+                timer.Tick += delegate
+                {
+                    foreach (Csv_frmImport frm in Application.OpenForms.OfType<Csv_frmImport>())
+                    {
+                        frm.Controls.OfType<Button>().Single().PerformClick();
+                        timer.Stop();
+                    }
+                };
+                timer.Start();
+                Program.Main(new[] { index, Path.Combine(dir, "out") });
+            }
+            Assert.Equal(new[] { "Eins.csv" }, Directory.GetFiles(Path.Combine(dir, "out")).Select(Path.GetFileName));
         }
 
         [Fact]
@@ -106,7 +135,7 @@ namespace GoBD_Importer.Tests
             Assert.Equal("Fehlt", error["Tabelle"]);
             Assert.Equal(SW.g_Text("err.F004", "fehlt.csv"), error["Fehler"]);
             Assert.Equal(0, db.Tables["Fehlt"].Rows.Count);
-            Assert.Equal(4, db.Tables["Konten"].Rows.Count);
+            Assert.Equal(5, db.Tables["Konten"].Rows.Count);
 
             DataTable buchungen = db.Tables["Buchungen"];
             Assert.Equal(25, buchungen.Rows.Count);

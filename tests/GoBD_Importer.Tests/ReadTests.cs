@@ -51,7 +51,7 @@ namespace GoBD_Importer.Tests
             GobdTable konten = ds.Tables[1];
             Assert.True(konten.isFixed);
             rows = ReadRows(konten);
-            Assert.Equal(4, rows.Count);
+            Assert.Equal(5, rows.Count);
             Assert.Equal(new[] { "1200", "Bank Köln           ", "-12.345,67" }, rows[1]);
             Assert.Equal(new[] { "1800", "Privat", null }, rows[3]);
 
