@@ -7,10 +7,10 @@ namespace GoBD_Importer {
 		public string Name;
 		public string Location;
 		public string Comment;
-		public enum CellErrorEnum { Empty = 1, Text, Error };
 		/// <summary>
 		/// Empty = 1 keeps 0 out of the valid values.
 		/// </summary>
+		public enum CellErrorEnum { Empty = 1, Text, Error };
 		public CellErrorEnum ShowCellError = CellErrorEnum.Error;
 		public bool ShowTableName;
 		public bool ShowFieldDescription;
